@@ -29,6 +29,8 @@ public class CombatIndicatorBehaviour : MonoBehaviour
 
     internal static TextMeshPro? CurrentText => _text;
 
+    public CombatIndicatorBehaviour(IntPtr ptr) : base(ptr) { }
+
     internal static void OnStateChanged(int state)
     {
         if (!Plugin.Enabled.Value) return;

@@ -17,7 +17,7 @@ internal static class PUI_LocalPlayerStatus_Patches
     [HarmonyWrapSafe]
     private static void Start_Postfix(PUI_LocalPlayerStatus __instance)
     {
-        if (Plugin.ShowText.Value)
+        if (Plugin.Enabled.Value && Plugin.ShowText.Value)
             CombatIndicatorBehaviour.EnsureText(__instance);
     }
 
@@ -30,7 +30,7 @@ internal static class PUI_LocalPlayerStatus_Patches
     [HarmonyWrapSafe]
     private static void UpdateBPM_Postfix(PUI_LocalPlayerStatus __instance)
     {
-        if (Plugin.ShowText.Value)
+        if (Plugin.Enabled.Value && Plugin.ShowText.Value)
             CombatIndicatorBehaviour.EnsureText(__instance);
     }
 }
