@@ -94,8 +94,9 @@ namespace BepInEx.Configuration
         {
             var entry = new ConfigEntry<T>(this, section, key, defaultValue, configDescription);
             _entries.Add(entry);
+            // Setting a value read from the file saves it; else save here, so the file lists the new setting.
             if (_read.TryGetValue(section + "." + key, out var text)) entry.SetSerializedValue(text);
-            Save();
+            else Save();
             return entry;
         }
 
